@@ -338,7 +338,7 @@ namespace Evritor.EPackLiteUpgradePlugin
                 UpdateLogInfoAndProgressInfo(logAndProgressInfo, logAndProgressInfo, iProgressBarPosition);
                 LogManager.WriteMessage(logAndProgressInfo);
 
-                String QCCloneCode = System.String.Empty;
+                String QCCloneCode = String.Empty;
                 for (int j = 0; j < QC_Values.Count(); j++) // order the display to suit the translated device. Probably unecessary but safer.
                 {
                     for (int i = 0; i < QC_Values.Count(); i++)
